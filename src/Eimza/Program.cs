@@ -21,6 +21,10 @@ namespace Eimza
             deletehelperseco(@"C:\Program Files\Akia\uninstall.exe");
             deletehelperseco(@"C:\jbys\unins000.exe");
             jbysdel();
+            java();
+            Acs();
+            akia();
+            jbys();
 
 
 
