@@ -3,6 +3,7 @@ using System.Diagnostics;
 using System.Linq;
 using System.Xml.Linq;
 using System.IO;
+using System.Threading.Tasks;
 
 namespace Eimza
 {
@@ -99,7 +100,9 @@ namespace Eimza
             process.StandardInput.Flush();
             process.StandardInput.Close();
 
-            
+            // Çıktıları cmd bitmeden oku; yoksa dolan boru cmd'yi bekletir
+            Task<string> errorTask = process.StandardError.ReadToEndAsync();
+            string output = process.StandardOutput.ReadToEnd();
             process.WaitForExit();
 
             
@@ -107,8 +110,7 @@ namespace Eimza
             Console.WriteLine($"Exit Code: {exitCode}");
 
           
-            string output = process.StandardOutput.ReadToEnd();
-            string error = process.StandardError.ReadToEnd();
+            string error = errorTask.Result;
             Console.WriteLine("Output: " + output);
             Console.WriteLine("Error: " + error);
 

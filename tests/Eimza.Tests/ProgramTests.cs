@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Threading.Tasks;
 using Xunit;
 
 namespace Eimza.Tests
@@ -44,10 +45,15 @@ namespace Eimza.Tests
             startInfo.Environment["PATH"] = stubs + ":" + Environment.GetEnvironmentVariable("PATH");
             using Process process = Process.Start(startInfo);
             process.StandardInput.WriteLine();
-            string output = process.StandardOutput.ReadToEnd();
-            process.WaitForExit();
+            Task<string> output = process.StandardOutput.ReadToEndAsync();
+            bool exited = process.WaitForExit(60000);
+            if (!exited)
+            {
+                process.Kill(true);
+            }
+            Assert.True(exited);
             Assert.Equal(0, process.ExitCode);
-            return output;
+            return output.Result;
         }
 
         [Fact]
@@ -90,6 +96,11 @@ namespace Eimza.Tests
         public void JbysLeftoversGoAndMissingInstallersAreReported()
         {
             File.WriteAllText(PcFile(@"C:\jbys\client.log"), "");
+            // Entries that rd can't remove, each reported: more than a pipe holds.
+            for (int i = 0; i < 300; i++)
+            {
+                Directory.CreateDirectory(PcFile($@"C:\jbys\{i}".PadRight(250, 'x')));
+            }
 
             string output = Run("-missing.exe");
 
