@@ -19,8 +19,8 @@ namespace Eimza
             xmlconverter();
             deletehelper("Java");
             deletehelper("ACS Unified");
-            deletehelperseco(@"C:\Program Files\Akia\uninstall.exe");
-            deletehelperseco(@"C:\jbys\unins000.exe");
+            rununinstaller(@"C:\Program Files\Akia\uninstall.exe");
+            rununinstaller(@"C:\jbys\unins000.exe");
             jbysdel();
             java();
             Acs();
@@ -185,7 +185,7 @@ namespace Eimza
                 Console.WriteLine("Bir hata oluştu: " + ex.Message);
             }
         }
-        static void deletehelperseco(string name)
+        static void rununinstaller(string name)
         {
             string fileName = name;
 
