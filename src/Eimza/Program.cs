@@ -106,8 +106,7 @@ namespace Eimza
             process.WaitForExit();
 
             
-            int exitCode = process.ExitCode;
-            Console.WriteLine($"Exit Code: {exitCode}");
+            Console.WriteLine($"Exit Code: {process.ExitCode}");
 
           
             string error = errorTask.Result;
@@ -140,11 +139,9 @@ namespace Eimza
         static void jbys()
         {
             
-            string fileName = jbyssource;
-
             
             Process process = new Process();
-            process.StartInfo.FileName = fileName;
+            process.StartInfo.FileName = jbyssource;
             process.StartInfo.UseShellExecute = true;
             process.StartInfo.RedirectStandardOutput = false;
             process.StartInfo.RedirectStandardError = false;
@@ -185,10 +182,8 @@ namespace Eimza
                 Console.WriteLine("Bir hata oluştu: " + ex.Message);
             }
         }
-        static void rununinstaller(string name)
+        static void rununinstaller(string fileName)
         {
-            string fileName = name;
-
             
             if (File.Exists(fileName))
             {
@@ -205,12 +200,12 @@ namespace Eimza
                     
                 process.Start();
                 process.WaitForExit(); 
-                Console.WriteLine(name + " kaldırma işlemi başlatıldı.");
+                Console.WriteLine(fileName + " kaldırma işlemi başlatıldı.");
                 }
                 catch (Exception)
                 {
 
-                Console.WriteLine(name + " yüklü değil");
+                Console.WriteLine(fileName + " yüklü değil");
             }
 
             }
@@ -247,11 +242,9 @@ namespace Eimza
 
         static void Acs()
         {
-            string fileName = Acssource;
-
             ProcessStartInfo startInfo = new ProcessStartInfo
             {
-                FileName = fileName
+                FileName = Acssource
             };
 
 
@@ -275,12 +268,9 @@ namespace Eimza
         }
         static void java()
         {
-            string fileName = javasource;
-
-
             ProcessStartInfo startInfo = new ProcessStartInfo
             {
-                FileName = fileName
+                FileName = javasource
                 ,Arguments = "/s"
             };
 
@@ -305,11 +295,9 @@ namespace Eimza
         }
         static void akia()
         {
-            string fileName = akiasource;
-
             ProcessStartInfo startInfo = new ProcessStartInfo
             {
-                FileName = fileName
+                FileName = akiasource
             };
 
 
